@@ -1,0 +1,251 @@
+using UnityEngine;
+
+namespace LanreDor
+{
+    /// <summary>
+    /// Shared rotation state for the placement ghost: the free rotation, the axis frame, and the
+    /// spin angles that drive the gizmo rings.
+    /// </summary>
+    internal static class RotState
+    {
+        public static Quaternion Rot = Quaternion.identity;
+
+        public static bool Local;
+
+        public static bool Active;
+
+        public static bool SkipNextDiff;
+
+        public static int LastAxis = 1;
+
+        public static float LastRotateTime = -100f;
+
+        public static float VX;
+
+        public static float VY;
+
+        public static float VZ;
+
+        public static float IntroX;
+
+        public static float IntroY;
+
+        public static float IntroZ;
+
+        /// <summary>
+        /// Step size in degrees; 180 over the division count, e.g. 8 divisions give 22.5°.
+        /// </summary>
+        public static float Step => 180f / (float)Plugin.SnapDivisions.Value;
+
+        /// <summary>
+        /// With local axes on, turns happen about the piece's own axes; otherwise about world axes.
+        /// </summary>
+        public static Quaternion AxesFrame => Local ? Rot : Quaternion.identity;
+
+        private static Vector3 AxisVector(int axis)
+        {
+            return axis switch
+            {
+                1 => Vector3.up,
+                0 => Vector3.right,
+                _ => Vector3.forward,
+            };
+        }
+
+        /// <summary>
+        /// Right-multiplying turns about the piece's own axes, left-multiplying about world axes;
+        /// with the pivot at the cursor, the offset also orbits by the same turn.
+        /// </summary>
+        public static void Rotate(int axis, int steps)
+        {
+            LastAxis = axis;
+            LastRotateTime = Time.time;
+            float num = steps * Step;
+            AddSpin(axis, num);
+            Quaternion b = Quaternion.AngleAxis(num, AxisVector(axis));
+            if (Local)
+            {
+                SetRotInPlace(Rot * b);
+            }
+            else if (Plugin.GlobalPivotAtCursor.Value)
+            {
+                OffsetState.Engage();
+                Rot = Normalize(b * Rot);
+                OffsetState.Orbit(b);
+            }
+            else
+            {
+                SetRotInPlace(b * Rot);
+            }
+        }
+
+        private static void SetRotInPlace(Quaternion newRotation)
+        {
+            OffsetState.Engage();
+            Rot = Normalize(newRotation);
+        }
+
+        /// <summary>
+        /// A near-zero quaternion cannot be scaled to unit length, so identity is used instead of
+        /// dividing by almost zero.
+        /// </summary>
+        private static Quaternion Normalize(Quaternion q)
+        {
+            float num = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            if (num < 1E-06f)
+            {
+                return Quaternion.identity;
+            }
+            return new Quaternion(q.x / num, q.y / num, q.z / num, q.w / num);
+        }
+
+        public static void Flip()
+        {
+            LastAxis = 1;
+            LastRotateTime = Time.time;
+            AddSpin(1, 180f);
+            SetRotInPlace(Rot * Quaternion.AngleAxis(180f, Vector3.up));
+        }
+
+        public static void ToggleLocal()
+        {
+            OffsetState.BeforeAxesToggle();
+            Local = !Local;
+        }
+
+        /// <summary>
+        /// Zeroes one Euler angle of the current rotation; because Euler angles are not
+        /// independent, the other two may read differently afterwards.
+        /// </summary>
+        public static void ResetAxis(int axis)
+        {
+            Vector3 result = Rot.eulerAngles;
+            if (axis == 0)
+            {
+                result.x = 0f;
+            }
+            else if (axis == 1)
+            {
+                result.y = 0f;
+            }
+            else
+            {
+                result.z = 0f;
+            }
+            SetRotInPlace(Quaternion.Euler(result));
+            if (axis == 0)
+            {
+                VX = 0f;
+            }
+            else if (axis == 1)
+            {
+                VY = 0f;
+            }
+            else
+            {
+                VZ = 0f;
+            }
+        }
+
+        public static void ResetAll()
+        {
+            SetRotInPlace(Quaternion.identity);
+            VZ = (VY = (VX = 0f));
+        }
+
+        public static void CopyFromPiece(Quaternion worldRotation)
+        {
+            SetRotInPlace(worldRotation);
+            VZ = (VY = (VX = 0f));
+        }
+
+        public static void SetFromPiece(Quaternion worldRotation)
+        {
+            Rot = Normalize(worldRotation);
+            VZ = (VY = (VX = 0f));
+        }
+
+        private static void AddSpin(int axis, float degrees)
+        {
+            if (axis == 0)
+            {
+                VX += degrees;
+            }
+            else if (axis == 1)
+            {
+                VY += degrees;
+            }
+            else
+            {
+                VZ += degrees;
+            }
+        }
+
+        public static void DecaySpin(float dt)
+        {
+            if (!Plugin.RingsReturnToNormal.Value)
+            {
+                return;
+            }
+            // Frame-rate independent decay with a 0.1 s time constant: after 0.1 s about 63% of
+            // the spin is gone.
+            float num = 1f - Mathf.Exp((0f - dt) / 0.1f);
+            VX = Decay(VX, num);
+            VY = Decay(VY, num);
+            VZ = Decay(VZ, num);
+        }
+
+        private static float Decay(float v, float k)
+        {
+            // The angle is wrapped to -180..180 first so a full turn counts as no turn, and values
+            // under 0.05° snap to zero.
+            v = Mathf.DeltaAngle(0f, v);
+            v *= 1f - k;
+            if (!(Mathf.Abs(v) < 0.05f))
+            {
+                return v;
+            }
+            return 0f;
+        }
+
+        public static void RingRotations(Quaternion frame, out Quaternion qx, out Quaternion qy, out Quaternion qz)
+        {
+            // The ring meshes lie around the up axis, so the X and Z rings are first tilted onto
+            // their own axes.
+            Quaternion fromToRotation = Quaternion.FromToRotation(Vector3.up, Vector3.right);
+            Quaternion fromToRotation2 = Quaternion.FromToRotation(Vector3.up, Vector3.forward);
+            qx = frame * Quaternion.AngleAxis(VX + IntroX, Vector3.right) * fromToRotation;
+            qy = frame * Quaternion.AngleAxis(VY + IntroY, Vector3.up);
+            qz = frame * Quaternion.AngleAxis(VZ + IntroZ, Vector3.forward) * fromToRotation2;
+        }
+
+        /// <summary>
+        /// The ghost follows the free rotation only when the mode is on and the piece exists, can
+        /// rotate, and is not ignored; otherwise the game's own angles are used.
+        /// </summary>
+        public static Quaternion GhostRotation(float x, float y, float z)
+        {
+            Quaternion quaternion = Quaternion.Euler(x, y, z);
+            Player localPlayer = Player.m_localPlayer;
+            if (localPlayer == null)
+            {
+                return quaternion;
+            }
+            GameObject ghost = Patches.GhostRef(localPlayer);
+            if (ghost == null)
+            {
+                return quaternion;
+            }
+            Piece component = ghost.GetComponent<Piece>();
+            if (component == null || !component.m_canRotate)
+            {
+                return quaternion;
+            }
+            if (!Active || Patches.IsIgnored(ghost))
+            {
+                return quaternion;
+            }
+            return Rot;
+        }
+    }
+}
