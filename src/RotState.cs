@@ -8,6 +8,11 @@ namespace LanreDor
     /// </summary>
     internal static class RotState
     {
+        /// <summary>
+        /// Axis indices, as in every axis argument here; AxisNone stands for no axis.
+        /// </summary>
+        public const int AxisX = 0, AxisY = 1, AxisZ = 2, AxisNone = -1;
+
         public static Quaternion Rot = Quaternion.identity;
 
         public static bool Local;
