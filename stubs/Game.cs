@@ -402,7 +402,6 @@ public class ZoneSystem : MonoBehaviour
     private void Awake() => instance = this;
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key);
-    public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key);
 }
 
 public static class SE_Rested
