@@ -74,7 +74,7 @@ namespace Example
             Piece repairPiece = repair.AddComponent<Piece>();
             repairPiece.m_name = "$piece_repair";
             repairPiece.m_repairPiece = true;
-            Hammer = new ItemData { m_name = "$item_hammer", m_buildPieces = new List<Piece> { Wall.GetComponent<Piece>(), repairPiece } };
+            Hammer = new ItemData { m_buildPieces = new List<Piece> { Wall.GetComponent<Piece>(), repairPiece } };
 
             // Two damaged walls 3 m apart on the right, a sound one on the left.
             Damaged = new[] { Place(new Vector3(4f, 0f, 6f), 400f), Place(new Vector3(7f, 0f, 6f), 700f) };

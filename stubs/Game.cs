@@ -10,7 +10,6 @@ using UnityEngine;
 /// <summary>An item a character can hold; a build tool carries the pieces it builds.</summary>
 public class ItemData
 {
-    public string m_name = "";
     public List<Piece> m_buildPieces = new List<Piece>();
 }
 
@@ -493,19 +492,14 @@ public class Hud : MonoBehaviour
 
 public class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { TopLeft = 1 }
 
     public static MessageHud instance;
     public string m_lastTopLeft = "";
-    public string m_lastCenter = "";
 
     private void Awake() => instance = this;
 
-    public void ShowMessage(MessageType type, string text)
-    {
-        if (type == MessageType.TopLeft) m_lastTopLeft = text;
-        else m_lastCenter = text;
-    }
+    public void ShowMessage(MessageType type, string text) => m_lastTopLeft = text;
 }
 
 public class Localization

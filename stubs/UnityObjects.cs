@@ -301,14 +301,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Errors from scripts, as the engine's console would show them.</summary>
-        public static readonly List<Exception> Exceptions = new List<Exception>();
-
-        public static void LogException(Exception e)
-        {
-            Exceptions.Add(e);
-            System.Console.Error.WriteLine(e);
-        }
+        /// <summary>Errors from scripts go to the error output, as the engine's console shows them.</summary>
+        public static void LogException(Exception e) => System.Console.Error.WriteLine(e);
     }
 
     public class Transform : Component
@@ -467,8 +461,7 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, string> s_strings = new Dictionary<string, string>();
-
-        public static string GetString(string key, string defaultValue) => s_strings.TryGetValue(key, out string v) ? v : defaultValue;
+        /// <summary>Nothing stores preferences in the stand-in, so every key reads its default.</summary>
+        public static string GetString(string key, string defaultValue) => defaultValue;
     }
 }

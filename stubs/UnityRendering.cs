@@ -144,7 +144,6 @@ namespace UnityEngine
         public FilterMode filterMode;
 
         public void SetPixels32(Color32[] colors) => m_pixels = (Color32[])colors.Clone();
-        public Color32 GetPixel32(int x, int y) => m_pixels[y * width + x];
 
         /// <summary>Uploading to a graphics card has no meaning here; the pixels are already kept.</summary>
         public void Apply(bool updateMipmaps)

@@ -73,8 +73,5 @@ namespace TalveLor.Tests
             Plugin.SnapDivisions.Value = 16;
             Do("equip", "select wall", "wait 0.5s");
         }
-
-        /// <summary>The angle in degrees between two rotations.</summary>
-        public static float Angle(Quaternion a, Quaternion b) => Quaternion.Angle(a, b);
     }
 }

@@ -116,10 +116,10 @@ namespace TalveLor.Tests
             Game.Do("wait 1s", "wheel:1", "wait 1");
             Assert.StartsWith("RingY(", Host.Gizmo());
             Quaternion spun = GameObject.Find("RingY").transform.rotation;
-            Assert.True(Game.Angle(Quaternion.identity, spun) > 1f);
+            Assert.True(Quaternion.Angle(Quaternion.identity, spun) > 1f);
             Game.Do("wait 1.5s");
             Assert.StartsWith("RingX(", Host.Gizmo());
-            Assert.True(Game.Angle(RotState.AxesFrame, GameObject.Find("RingY").transform.rotation) < 0.1f,
+            Assert.True(Quaternion.Angle(RotState.AxesFrame, GameObject.Find("RingY").transform.rotation) < 0.1f,
                 "ring at " + GameObject.Find("RingY").transform.rotation.eulerAngles + ", frame " + RotState.AxesFrame.eulerAngles);
 
             Game.Do("C");

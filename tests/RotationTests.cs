@@ -12,7 +12,7 @@ namespace TalveLor.Tests
         private static Quaternion GhostRotation => Game.Ghost.transform.rotation;
 
         private static void AssertRotation(Quaternion expected) =>
-            Assert.True(Game.Angle(expected, GhostRotation) < 0.01f, "ghost turned " + GhostRotation.eulerAngles + ", expected " + expected.eulerAngles);
+            Assert.True(Quaternion.Angle(expected, GhostRotation) < 0.01f, "ghost turned " + GhostRotation.eulerAngles + ", expected " + expected.eulerAngles);
 
         [Fact]
         public void ShiftRTurnsAdvancedBuildingOnAndOffCarryingTheStep()
@@ -64,7 +64,7 @@ namespace TalveLor.Tests
                 Plugin.IgnorePrefabNameList.Value = "";
             }
             Game.Do("wait 1");
-            Assert.True(Game.Angle(Quaternion.Euler(0f, 22.5f * Patches.PlaceRotationRef(Game.Player), 0f), GhostRotation) > 1f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 22.5f * Patches.PlaceRotationRef(Game.Player), 0f), GhostRotation) > 1f);
             Game.Ghost.GetComponent<Piece>().m_canRotate = false;
             Game.Do("wait 1");
             AssertRotation(Quaternion.Euler(0f, 22.5f * Patches.PlaceRotationRef(Game.Player), 0f));
