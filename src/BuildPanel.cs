@@ -73,7 +73,8 @@ namespace LanreDor
 
         /// <summary>
         /// Binds every panel setting through PanelConfig.Real: the five panels with their titles,
-        /// fonts, elements and row texts, and the shared sections.
+        /// fonts, elements and row texts, and the shared sections. The values come from
+        /// PanelValues, so none of them enters the config file.
         /// </summary>
         public static void BindConfig(ConfigFile config)
         {
@@ -325,9 +326,9 @@ namespace LanreDor
         }
 
         /// <summary>
-        /// Lays one panel out, top to bottom: the title with its line, then the rows. The keys of
-        /// every row are drawn first; labels share one column when AlignLabels is set, and angles
-        /// and switches share another at the rows' end.
+        /// Lays one panel out, top to bottom: the title with its line, then the rows, each from
+        /// left to right. Labels then move to one column after the widest keys when AlignLabels
+        /// is set, and angles and switches to another after the longest row.
         /// </summary>
         private static void Draw(Panel panel, List<Row> rows, ref float bottom)
         {
@@ -363,11 +364,11 @@ namespace LanreDor
             // Labels and icons of rotation and position rows sit in one column after the icons.
             bool iconPanel = rows.Exists(r => r.Icon >= 0);
             float keysLeft = padX + s.KeyOffsetX.Value;
-            var centers = new float[rows.Count];
             var keyWidths = new float[rows.Count];
             var labelStart = new int[rows.Count];
+            var labelStop = new int[rows.Count];
             var labelEnds = new float[rows.Count];
-            var endItems = new List<(RectTransform Rect, int Row, float OffsetX)>();
+            var endItems = new List<(RectTransform Rect, float OffsetX)>();
             float widestKeys = 0f;
             for (int i = 0; i < rows.Count; i++)
             {
@@ -377,7 +378,6 @@ namespace LanreDor
                 if (row.Icon >= 0) height = Mathf.Max(height, iconSize);
                 if (row.Toggle >= 0) height = Mathf.Max(height, toggleHeight);
                 float center = y + height * 0.5f;
-                centers[i] = center;
                 float x = keysLeft;
                 foreach (string part in row.Keys)
                 {
@@ -416,33 +416,33 @@ namespace LanreDor
                     end += ValueGap + value.preferredWidth;
                 }
                 labelEnds[i] = end;
+                labelStop[i] = panel.Order.Count;
                 if (row.Angle != null)
                 {
                     TextMeshProUGUI angle = AddText(panel, row.Angle, s.ValueFont.Value,
                         BaseText * _degreesTextScale.Value * s.AngleTextScale.Value, ValueColor, 0f,
                         center - _degreesOffsetY.Value - s.AngleOffsetY.Value, 0f);
-                    endItems.Add(((RectTransform)angle.transform, i, _degreesOffsetX.Value + s.AngleOffsetX.Value));
+                    endItems.Add(((RectTransform)angle.transform, _degreesOffsetX.Value + s.AngleOffsetX.Value));
                 }
-                if (row.Toggle >= 0) AddToggle(panel, row.Toggle == 1, center - _toggleOffsetY.Value, toggleHeight, i, endItems);
+                if (row.Toggle >= 0) AddToggle(panel, row.Toggle == 1, center - _toggleOffsetY.Value, toggleHeight, endItems);
                 y += height + s.RowSpacing.Value;
             }
             y -= rows.Count > 0 ? s.RowSpacing.Value : 0f;
 
-            // Second pass: shift each row's label part to the label column, then put the row ends
-            // in their own column after the longest row.
+            // Second pass: each row's icon, label and value move past its keys (or the widest
+            // keys), then the row ends go to their own column after the longest row.
             float endColumn = 0f;
             for (int i = 0; i < rows.Count; i++)
             {
                 float shift = _alignLabels.Value ? widestKeys : keyWidths[i];
-                int stop = i + 1 < rows.Count ? labelStart[i + 1] : panel.Order.Count;
-                for (int k = labelStart[i]; k < stop; k++)
-                    if (!endItems.Exists(e => e.Rect == panel.Order[k])) Move(panel, panel.Order[k], panel.Order[k].anchoredPosition.x + shift, null);
+                for (int k = labelStart[i]; k < labelStop[i]; k++)
+                    Move(panel, panel.Order[k], panel.Order[k].anchoredPosition.x + shift, null);
                 endColumn = Mathf.Max(endColumn, labelEnds[i] + shift + s.KeyLabelGap.Value);
             }
             foreach (var item in endItems) Move(panel, item.Rect, endColumn + item.OffsetX, null);
 
             float width = _panelWidth.Value > 0f ? _panelWidth.Value : panel.Right + padX;
-            float height2 = y + s.PaddingY.Value;
+            float panelHeight = y + s.PaddingY.Value;
             if (title != null)
             {
                 string alignment = s.TitleAlignment.Value;
@@ -460,11 +460,11 @@ namespace LanreDor
 
             panel.Background.sprite = RoundedSprite(_cornerRadius.Value);
             panel.Background.color = new Color(0f, 0f, 0f, s.BackgroundOpacity.Value);
-            panel.Rect.sizeDelta = new Vector2(width, height2);
+            panel.Rect.sizeDelta = new Vector2(width, panelHeight);
             panel.Rect.localScale = Vector3.one * _scale.Value;
             panel.Rect.anchoredPosition = new Vector2(-_marginRight.Value + s.PanelOffsetX.Value, bottom + s.PanelOffsetY.Value);
             if (!panel.Rect.gameObject.activeSelf) panel.Rect.gameObject.SetActive(true);
-            bottom += height2 * _scale.Value + _panelGap.Value;
+            bottom += panelHeight * _scale.Value + _panelGap.Value;
         }
 
         /// <summary>A key box: the outline, the box and the key's name centred in it; returns its width.</summary>
@@ -487,8 +487,7 @@ namespace LanreDor
         }
 
         /// <summary>A switch: a rounded track, green when on, with its knob at the matching end.</summary>
-        private static void AddToggle(Panel panel, bool on, float y, float height, int row,
-            List<(RectTransform Rect, int Row, float OffsetX)> endItems)
+        private static void AddToggle(Panel panel, bool on, float y, float height, List<(RectTransform Rect, float OffsetX)> endItems)
         {
             float width = height * 2f;
             float radius = _toggleRoundness.Value * height * 0.5f;
@@ -496,11 +495,11 @@ namespace LanreDor
             if (thickness > 0f && _toggleOutlineOpacity.Value > 0f)
                 endItems.Add((AddImage(panel, "Toggle Outline", RoundedSprite(radius + thickness),
                     new Color(1f, 1f, 1f, _toggleOutlineOpacity.Value), 0f, y, width + 2f * thickness, height + 2f * thickness),
-                    row, _toggleOffsetX.Value - thickness));
+                    _toggleOffsetX.Value - thickness));
             endItems.Add((AddImage(panel, on ? "Toggle On" : "Toggle Off", RoundedSprite(radius), on ? ToggleOnColor : ToggleOffColor,
-                0f, y, width, height), row, _toggleOffsetX.Value));
+                0f, y, width, height), _toggleOffsetX.Value));
             float knob = height * 0.8f;
-            endItems.Add((AddImage(panel, "Knob", RoundedSprite(radius * 0.8f), Color.white, 0f, y, knob, knob), row,
+            endItems.Add((AddImage(panel, "Knob", RoundedSprite(radius * 0.8f), Color.white, 0f, y, knob, knob),
                 _toggleOffsetX.Value + (on ? width - height * 0.9f : height * 0.1f)));
         }
 

@@ -71,7 +71,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject copy = GameObject.CloneTree(source, map);
             copy.name = source.name + "(Clone)";
-            foreach (Object o in map.Values) GameObject.Remap((Component)(o as Component), map);
+            foreach (Object o in map.Values) GameObject.Remap(o as Component, map);
             copy.WakeUp();
             return (T)map[original];
         }
