@@ -41,8 +41,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override string ToString() => name;
-
         public static void Destroy(Object obj)
         {
             if (!obj) return;

@@ -49,7 +49,6 @@ namespace UnityEngine
 
     public abstract class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
