@@ -392,7 +392,7 @@ namespace LanreDor
             // Left/right: a horizontal line with a double arrow arc around it.
             axisShapes.Line(new Vector2(8f, 64f), new Vector2(120f, 64f), AxisThickness);
             arrows.DoubleArrowArc(new Vector2(70f, 64f), 22f, 46f, 130f, 230f,
-                ArcThickness, MoveHeadHalfWidth, HeadHalfWidth);
+                ArcThickness, HeadLength, HeadHalfWidth);
         }
 
         /// <summary>Builds a Unity Sprite (centre pivot) for an axis icon.</summary>

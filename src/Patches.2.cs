@@ -485,7 +485,7 @@ namespace LanreDor
                     : i == 2 ? Vector3.up : Vector3.forward;
                 // The mesh is built along +X; rotate it to the axis.
                 line.transform.rotation = rot * Quaternion.FromToRotation(Vector3.right, dir);
-                line.transform.localScale = Vector3.one;
+                line.transform.localScale = Vector3.one / scale;
                 line.transform.localPosition = center;
             }
 

@@ -125,6 +125,8 @@ namespace TalveLor.Tests
             Game.Do("C");
             Assert.StartsWith("MoveLine1(", Host.Gizmo());
             Assert.True(GameObject.Find("MoveLine1").GetComponent<MeshFilter>().sharedMesh.vertices.Count > 0);
+            // The line keeps its own size whatever the gizmo's scale.
+            Assert.Equal(1f, GameObject.Find("MoveLine1").transform.lossyScale.x, 3);
             Game.Do("wait 1", "unequip");
             Assert.Equal("off", Host.Gizmo());
         }
