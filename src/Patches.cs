@@ -36,7 +36,7 @@ namespace LanreDor
         private static bool _hideDeferred, _hideComboUsed;
         private static bool _modifiersPrev;
 
-        private static int _lockedAxis = 1, _lastFrame = -1;
+        private static int _lockedAxis = RotState.AxisY, _lastFrame = -1;
         private static readonly string[] AxisNames = { "X", "Y", "Z" };
 
         private static float _lastHeldTime;
@@ -58,23 +58,23 @@ namespace LanreDor
                     return true;
                 }
             }
-            string value = Plugin.IgnorePrefabNameList.Value;
-            if (string.IsNullOrWhiteSpace(value))
+            string list = Plugin.IgnorePrefabNameList.Value;
+            if (string.IsNullOrWhiteSpace(list))
             {
                 return false;
             }
-            string text = ghost.name;
+            string prefabName = ghost.name;
             // Instances carry the "(Clone)" suffix, seven characters long, so "stone_wall(Clone)"
             // is compared as "stone_wall" against the list.
-            if (text.EndsWith("(Clone)"))
+            if (prefabName.EndsWith("(Clone)"))
             {
-                text = text.Substring(0, text.Length - 7);
+                prefabName = prefabName.Substring(0, prefabName.Length - 7);
             }
             // Entries are trimmed and matched case-insensitively, so " Stone_Wall " in the list
             // still matches "stone_wall".
-            foreach (string item in value.Split(','))
+            foreach (string item in list.Split(','))
             {
-                if (string.Equals(item.Trim(), text, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(item.Trim(), prefabName, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -84,7 +84,7 @@ namespace LanreDor
 
         public static bool UiBlocksInput()
         {
-            if ((bool)Chat.instance && Chat.instance.HasFocus())
+            if (Chat.instance != null && Chat.instance.HasFocus())
             {
                 return true;
             }
@@ -139,8 +139,8 @@ namespace LanreDor
             {
                 return true;
             }
-            KeyCode keyCode = Twin(key);
-            return keyCode != KeyCode.None && Input.GetKey(keyCode);
+            KeyCode twin = Twin(key);
+            return twin != KeyCode.None && Input.GetKey(twin);
         }
 
         public static Vector3 PlaceOrigin(Player player)
@@ -162,8 +162,8 @@ namespace LanreDor
             {
                 return true;
             }
-            KeyCode keyCode = Twin(key);
-            return keyCode != KeyCode.None && Input.GetKeyUp(keyCode);
+            KeyCode twin = Twin(key);
+            return twin != KeyCode.None && Input.GetKeyUp(twin);
         }
 
         /// <summary>
@@ -215,12 +215,12 @@ namespace LanreDor
 
         private static int ModifierCount(KeyboardShortcut shortcut)
         {
-            int num = 0;
+            int count = 0;
             foreach (KeyCode _ in shortcut.Modifiers)
             {
-                num++;
+                count++;
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -234,10 +234,10 @@ namespace LanreDor
             {
                 return false;
             }
-            int num = ModifierCount(shortcut);
-            foreach (KeyboardShortcut keyboardShortcut in HotkeyList())
+            int modifierCount = ModifierCount(shortcut);
+            foreach (KeyboardShortcut other in HotkeyList())
             {
-                if (keyboardShortcut.MainKey == mainKey && ModifierCount(keyboardShortcut) > num && ModifiersHeld(keyboardShortcut))
+                if (other.MainKey == mainKey && ModifierCount(other) > modifierCount && ModifiersHeld(other))
                 {
                     return true;
                 }
@@ -279,18 +279,18 @@ namespace LanreDor
             {
                 return false;
             }
-            string value = Plugin.BlockedGameButtons.Value;
-            if (string.IsNullOrWhiteSpace(value))
+            string raw = Plugin.BlockedGameButtons.Value;
+            if (string.IsNullOrWhiteSpace(raw))
             {
                 return false;
             }
             // The parsed set is rebuilt only when the config string changes, so the comma list is
             // not split on every button query.
-            if (!ReferenceEquals(value, _blockedRaw) && value != _blockedRaw)
+            if (!ReferenceEquals(raw, _blockedRaw) && raw != _blockedRaw)
             {
-                _blockedRaw = value;
+                _blockedRaw = raw;
                 _blockedNames = new HashSet<string>();
-                foreach (string item in value.Split(','))
+                foreach (string item in raw.Split(','))
                 {
                     if (item.Trim().Length > 0)
                     {
@@ -303,7 +303,7 @@ namespace LanreDor
                 return false;
             }
             Player localPlayer = Player.m_localPlayer;
-            if (localPlayer == null || !((Character)localPlayer).InPlaceMode())
+            if (localPlayer == null || !localPlayer.InPlaceMode())
             {
                 return false;
             }
@@ -324,8 +324,8 @@ namespace LanreDor
             {
                 return true;
             }
-            KeyCode keyCode = Twin(key);
-            return keyCode != KeyCode.None && Input.GetKeyDown(keyCode);
+            KeyCode twin = Twin(key);
+            return twin != KeyCode.None && Input.GetKeyDown(twin);
         }
 
         public static bool ModifiersHeld(KeyboardShortcut shortcut)
@@ -363,31 +363,31 @@ namespace LanreDor
         /// </summary>
         public static void UpdateToggleState()
         {
-            KeyboardShortcut value = Plugin.RotationModeKey.Value;
-            KeyCode mainKey = value.MainKey;
+            KeyboardShortcut shortcut = Plugin.RotationModeKey.Value;
+            KeyCode mainKey = shortcut.MainKey;
             float unscaledTime = Time.unscaledTime;
-            bool flag = ModifiersHeld(value);
-            bool flag2 = KeyHeld(mainKey);
-            bool flag3 = mainKey != KeyCode.None && flag2 && flag;
+            bool modifiersHeld = ModifiersHeld(shortcut);
+            bool mainHeld = KeyHeld(mainKey);
+            bool comboHeld = mainKey != KeyCode.None && mainHeld && modifiersHeld;
             if (mainKey != KeyCode.None && KeyPressedNow(mainKey))
             {
                 _mainDownTime = unscaledTime;
             }
-            bool flag4 = false;
+            bool fire = false;
             // It fires when the main key goes down with the modifiers already held, or when the
             // modifiers arrive within 0.3 s after the main key went down, so either press order
             // works.
-            if (mainKey != KeyCode.None && KeyPressedNow(mainKey) && flag)
+            if (mainKey != KeyCode.None && KeyPressedNow(mainKey) && modifiersHeld)
             {
-                flag4 = true;
+                fire = true;
             }
-            else if (flag && !_modifiersPrev && flag2 && unscaledTime - _mainDownTime < 0.3f)
+            else if (modifiersHeld && !_modifiersPrev && mainHeld && unscaledTime - _mainDownTime < 0.3f)
             {
-                flag4 = true;
+                fire = true;
             }
-            _modifiersPrev = flag;
+            _modifiersPrev = modifiersHeld;
             // A 0.4 s cooldown keeps both paths from firing twice for one press.
-            if (flag4 && unscaledTime - _lastToggleFire > 0.4f)
+            if (fire && unscaledTime - _lastToggleFire > 0.4f)
             {
                 ToggleRequested = true;
                 _toggleRequestedTime = unscaledTime;
@@ -399,7 +399,7 @@ namespace LanreDor
             {
                 ToggleRequested = false;
             }
-            if (flag3)
+            if (comboHeld)
             {
                 LastToggleHeldTime = unscaledTime;
             }
@@ -407,7 +407,7 @@ namespace LanreDor
             // once the main key is let go it runs only if the combo was never completed.
             if (_hideDeferred)
             {
-                if (flag3)
+                if (comboHeld)
                 {
                     _hideComboUsed = true;
                 }
@@ -430,14 +430,14 @@ namespace LanreDor
         /// </summary>
         public static bool ShouldBlockHide()
         {
-            KeyboardShortcut value = Plugin.RotationModeKey.Value;
-            KeyCode mainKey = value.MainKey;
+            KeyboardShortcut shortcut = Plugin.RotationModeKey.Value;
+            KeyCode mainKey = shortcut.MainKey;
             if (mainKey == KeyCode.None)
             {
                 return false;
             }
             float unscaledTime = Time.unscaledTime;
-            if (Held(value))
+            if (Held(shortcut))
             {
                 LastToggleHeldTime = unscaledTime;
                 _hideComboUsed = true;
@@ -447,15 +447,15 @@ namespace LanreDor
             {
                 return true;
             }
-            bool flag = false;
-            foreach (KeyCode _ in value.Modifiers)
+            bool hasModifiers = false;
+            foreach (KeyCode _ in shortcut.Modifiers)
             {
-                flag = true;
+                hasModifiers = true;
                 break;
             }
             // The hide is only put off here; UpdateToggleState runs it on release if the modifiers
             // never joined.
-            if (flag && Input.GetKey(mainKey))
+            if (hasModifiers && Input.GetKey(mainKey))
             {
                 _hideDeferred = true;
                 _hideComboUsed = false;
@@ -475,16 +475,16 @@ namespace LanreDor
             {
                 return;
             }
-            object obj = AccessTools.Method(typeof(Humanoid), "GetRightItem").Invoke(localPlayer, null);
-            object obj2 = AccessTools.Method(typeof(Humanoid), "GetLeftItem").Invoke(localPlayer, null);
-            if (obj != null || obj2 != null)
+            object rightItem = AccessTools.Method(typeof(Humanoid), "GetRightItem").Invoke(localPlayer, null);
+            object leftItem = AccessTools.Method(typeof(Humanoid), "GetLeftItem").Invoke(localPlayer, null);
+            if (rightItem != null || leftItem != null)
             {
-                if (!((Character)localPlayer).InAttack() && !((Character)localPlayer).InDodge())
+                if (!localPlayer.InAttack() && !localPlayer.InDodge())
                 {
-                    ((Humanoid)localPlayer).HideHandItems(false, true);
+                    localPlayer.HideHandItems(false, true);
                 }
             }
-            else if ((!((Character)localPlayer).IsSwimming() || ((Character)localPlayer).IsOnGround()) && !((Character)localPlayer).InDodge())
+            else if ((!localPlayer.IsSwimming() || localPlayer.IsOnGround()) && !localPlayer.InDodge())
             {
                 AccessTools.Method(typeof(Humanoid), "ShowHandItems").Invoke(localPlayer, new object[] { false, true });
             }
@@ -519,24 +519,24 @@ namespace LanreDor
             }
             _lastFrame = Time.frameCount;
             float unscaledTime = Time.unscaledTime;
-            bool flag = Held(Plugin.XRotationKey.Value);
-            bool flag2 = Held(Plugin.ZRotationKey.Value);
+            bool xHeld = Held(Plugin.XRotationKey.Value);
+            bool zHeld = Held(Plugin.ZRotationKey.Value);
             // A chosen X or Z axis stays until its key-up is seen, or until the key has not read
             // as held for more than 0.5 s, in case the key-up event is missed.
-            if (_lockedAxis != 1)
+            if (_lockedAxis != RotState.AxisY)
             {
-                KeyboardShortcut keyboardShortcut = _lockedAxis == 0 ? Plugin.XRotationKey.Value : Plugin.ZRotationKey.Value;
-                bool flag3 = _lockedAxis == 0 ? flag : flag2;
-                if (flag3)
+                KeyboardShortcut lockedKey = _lockedAxis == RotState.AxisX ? Plugin.XRotationKey.Value : Plugin.ZRotationKey.Value;
+                bool lockedHeld = _lockedAxis == RotState.AxisX ? xHeld : zHeld;
+                if (lockedHeld)
                 {
                     _lastHeldTime = unscaledTime;
                 }
-                if (Plugin.DebugLog.Value && flag3 != _prevHeldRaw)
+                if (Plugin.DebugLog.Value && lockedHeld != _prevHeldRaw)
                 {
-                    Plugin.Log.LogInfo("[axes] f=" + Time.frameCount + " key locked " + keyboardShortcut.MainKey + " held=" + flag3 + " keyUp=" + Input.GetKeyUp(keyboardShortcut.MainKey));
+                    Plugin.Log.LogInfo("[axes] f=" + Time.frameCount + " key locked " + lockedKey.MainKey + " held=" + lockedHeld + " keyUp=" + Input.GetKeyUp(lockedKey.MainKey));
                 }
-                _prevHeldRaw = flag3;
-                if (!Input.GetKeyUp(keyboardShortcut.MainKey) && (flag3 || !(unscaledTime - _lastHeldTime > 0.5f)))
+                _prevHeldRaw = lockedHeld;
+                if (!Input.GetKeyUp(lockedKey.MainKey) && (lockedHeld || !(unscaledTime - _lastHeldTime > MissedReleaseTimeout)))
                 {
                     return _lockedAxis;
                 }
@@ -545,15 +545,15 @@ namespace LanreDor
                     Plugin.Log.LogInfo("[axes] f=" + Time.frameCount + " axis " + _lockedAxis + " released");
                 }
             }
-            int lockedAxis = _lockedAxis;
+            int previousAxis = _lockedAxis;
             // X wins over Z when both are held; with neither held, the axis falls back to Y.
-            _lockedAxis = (flag ? 0 : (flag2 ? 2 : 1));
-            if (_lockedAxis != 1)
+            _lockedAxis = xHeld ? RotState.AxisX : zHeld ? RotState.AxisZ : RotState.AxisY;
+            if (_lockedAxis != RotState.AxisY)
             {
                 _lastHeldTime = unscaledTime;
                 _prevHeldRaw = true;
             }
-            if (Plugin.DebugLog.Value && _lockedAxis != lockedAxis)
+            if (Plugin.DebugLog.Value && _lockedAxis != previousAxis)
             {
                 Plugin.Log.LogInfo("[axes] f=" + Time.frameCount + " axis selected " + _lockedAxis);
             }
@@ -566,7 +566,7 @@ namespace LanreDor
             {
                 return;
             }
-            ((Character)player).Message(MessageHud.MessageType.TopLeft, msg);
+            player.Message(MessageHud.MessageType.TopLeft, msg);
         }
 
         /// <summary>
@@ -642,10 +642,10 @@ namespace LanreDor
                 {
                     RotState.ToggleLocal();
                 }
-                KeyboardShortcut value = Plugin.FlipPieceKey.Value;
+                KeyboardShortcut flip = Plugin.FlipPieceKey.Value;
                 // Flip uses a plain key-down check, not Pressed, so the override and tap-release
                 // rules do not apply to it.
-                if (value.MainKey != KeyCode.None && KeyDown(value))
+                if (flip.MainKey != KeyCode.None && KeyDown(flip))
                 {
                     RotState.Flip();
                 }
@@ -654,7 +654,7 @@ namespace LanreDor
                     Piece hoveringPiece = player.GetHoveringPiece();
                     if (hoveringPiece != null)
                     {
-                        RotState.CopyFromPiece(((Component)hoveringPiece).transform.rotation);
+                        RotState.CopyFromPiece(hoveringPiece.transform.rotation);
                     }
                 }
                 if (Pressed(Plugin.SnapDivisionIncrement.Value))
@@ -673,10 +673,10 @@ namespace LanreDor
             }
             if (Pressed(Plugin.SelectTargetPieceKey.Value))
             {
-                MethodInfo methodInfo = AccessTools.Method(typeof(Player), "CopyPiece");
-                if (methodInfo != null)
+                MethodInfo copyPiece = AccessTools.Method(typeof(Player), "CopyPiece");
+                if (copyPiece != null)
                 {
-                    methodInfo.Invoke(player, null);
+                    copyPiece.Invoke(player, null);
                 }
             }
         }
@@ -758,7 +758,7 @@ namespace LanreDor
             BuildPanel.Tick(__instance);
             FloatingText.Tick(__instance);
             FreeCam.HandleKey(__instance, takeInput);
-            if (!((Character)__instance).InPlaceMode())
+            if (!__instance.InPlaceMode())
             {
                 GizmoVisual.Hide();
                 if (FreeCam.Active)
@@ -781,22 +781,22 @@ namespace LanreDor
                 return;
             }
             OffsetState.UpdateKeys();
-            int num = Patches.PlaceRotationRef(__instance) - __state;
+            int steps = Patches.PlaceRotationRef(__instance) - __state;
             // A change of more than two steps, or one caused by a piece copy or a new ghost, is
             // not taken as wheel input.
-            if (RotState.Active && num != 0 && !RotState.SkipNextDiff && Math.Abs(num) <= 2)
+            if (RotState.Active && steps != 0 && !RotState.SkipNextDiff && Math.Abs(steps) <= 2)
             {
                 // With a move key held, wheel steps move the offset on that axis instead of
                 // turning the piece.
-                int num2 = (takeInput && !Patches.UiBlocksInput() && Plugin.MoveEnabled.Value)
+                int moveAxis = (takeInput && !Patches.UiBlocksInput() && Plugin.MoveEnabled.Value)
                     ? OffsetState.ActiveMoveAxis() : -1;
-                if (num2 >= 0)
+                if (moveAxis >= 0)
                 {
-                    OffsetState.WheelStep(num2, num);
+                    OffsetState.WheelStep(moveAxis, steps);
                 }
                 else
                 {
-                    RotState.Rotate(Patches.ActiveAxis(), num);
+                    RotState.Rotate(Patches.ActiveAxis(), steps);
                 }
             }
             if (takeInput && !Patches.UiBlocksInput())
@@ -821,7 +821,7 @@ namespace LanreDor
             Piece hoveringPiece = __instance.GetHoveringPiece();
             if (hoveringPiece != null)
             {
-                RotState.SetFromPiece(((Component)hoveringPiece).transform.rotation);
+                RotState.SetFromPiece(hoveringPiece.transform.rotation);
             }
         }
     }
@@ -833,13 +833,13 @@ namespace LanreDor
 
         private static void Postfix(Player __instance)
         {
-            Piece selectedPiece = ((__instance != null) ? __instance.GetSelectedPiece() : null);
+            Piece selectedPiece = __instance != null ? __instance.GetSelectedPiece() : null;
             // Instance id 0 stands for no selected piece, so losing the selection also counts as a
             // change.
-            int num = ((selectedPiece != null) ? ((UnityEngine.Object)selectedPiece.gameObject).GetInstanceID() : 0);
-            bool flag = num != _lastPieceId;
-            _lastPieceId = num;
-            if (flag)
+            int pieceId = (selectedPiece != null) ? selectedPiece.gameObject.GetInstanceID() : 0;
+            bool changed = pieceId != _lastPieceId;
+            _lastPieceId = pieceId;
+            if (changed)
             {
                 if (Plugin.ReleaseOnPieceChange.Value)
                 {
