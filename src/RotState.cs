@@ -21,15 +21,15 @@ namespace LanreDor
 
         public static bool SkipNextDiff;
 
-        public static int LastAxis = 1;
+        public static int LastAxis = AxisY;
 
         public static float LastRotateTime = -100f;
 
-        public static float VX;
+        public static float SpinX;
 
-        public static float VY;
+        public static float SpinY;
 
-        public static float VZ;
+        public static float SpinZ;
 
         public static float IntroX;
 
@@ -40,7 +40,7 @@ namespace LanreDor
         /// <summary>
         /// Step size in degrees; 180 over the division count, e.g. 8 divisions give 22.5°.
         /// </summary>
-        public static float Step => 180f / (float)Plugin.SnapDivisions.Value;
+        public static float Step => 180f / Plugin.SnapDivisions.Value;
 
         /// <summary>
         /// With local axes on, turns happen about the piece's own axes; otherwise about world axes.
@@ -51,8 +51,8 @@ namespace LanreDor
         {
             return axis switch
             {
-                1 => Vector3.up,
-                0 => Vector3.right,
+                AxisY => Vector3.up,
+                AxisX => Vector3.right,
                 _ => Vector3.forward,
             };
         }
@@ -65,22 +65,22 @@ namespace LanreDor
         {
             LastAxis = axis;
             LastRotateTime = Time.time;
-            float num = steps * Step;
-            AddSpin(axis, num);
-            Quaternion b = Quaternion.AngleAxis(num, AxisVector(axis));
+            float degrees = steps * Step;
+            AddSpin(axis, degrees);
+            Quaternion turn = Quaternion.AngleAxis(degrees, AxisVector(axis));
             if (Local)
             {
-                SetRotInPlace(Rot * b);
+                SetRotInPlace(Rot * turn);
             }
             else if (Plugin.GlobalPivotAtCursor.Value)
             {
                 OffsetState.Engage();
-                Rot = Normalize(b * Rot);
-                OffsetState.Orbit(b);
+                Rot = Normalize(turn * Rot);
+                OffsetState.Orbit(turn);
             }
             else
             {
-                SetRotInPlace(b * Rot);
+                SetRotInPlace(turn * Rot);
             }
         }
 
@@ -96,19 +96,19 @@ namespace LanreDor
         /// </summary>
         private static Quaternion Normalize(Quaternion q)
         {
-            float num = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            if (num < 1E-06f)
+            float length = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            if (length < 1E-06f)
             {
                 return Quaternion.identity;
             }
-            return new Quaternion(q.x / num, q.y / num, q.z / num, q.w / num);
+            return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
         }
 
         public static void Flip()
         {
-            LastAxis = 1;
+            LastAxis = AxisY;
             LastRotateTime = Time.time;
-            AddSpin(1, 180f);
+            AddSpin(AxisY, 180f);
             SetRotInPlace(Rot * Quaternion.AngleAxis(180f, Vector3.up));
         }
 
@@ -125,11 +125,11 @@ namespace LanreDor
         public static void ResetAxis(int axis)
         {
             Vector3 result = Rot.eulerAngles;
-            if (axis == 0)
+            if (axis == AxisX)
             {
                 result.x = 0f;
             }
-            else if (axis == 1)
+            else if (axis == AxisY)
             {
                 result.y = 0f;
             }
@@ -138,51 +138,51 @@ namespace LanreDor
                 result.z = 0f;
             }
             SetRotInPlace(Quaternion.Euler(result));
-            if (axis == 0)
+            if (axis == AxisX)
             {
-                VX = 0f;
+                SpinX = 0f;
             }
-            else if (axis == 1)
+            else if (axis == AxisY)
             {
-                VY = 0f;
+                SpinY = 0f;
             }
             else
             {
-                VZ = 0f;
+                SpinZ = 0f;
             }
         }
 
         public static void ResetAll()
         {
             SetRotInPlace(Quaternion.identity);
-            VZ = (VY = (VX = 0f));
+            SpinX = SpinY = SpinZ = 0f;
         }
 
         public static void CopyFromPiece(Quaternion worldRotation)
         {
             SetRotInPlace(worldRotation);
-            VZ = (VY = (VX = 0f));
+            SpinX = SpinY = SpinZ = 0f;
         }
 
         public static void SetFromPiece(Quaternion worldRotation)
         {
             Rot = Normalize(worldRotation);
-            VZ = (VY = (VX = 0f));
+            SpinX = SpinY = SpinZ = 0f;
         }
 
         private static void AddSpin(int axis, float degrees)
         {
-            if (axis == 0)
+            if (axis == AxisX)
             {
-                VX += degrees;
+                SpinX += degrees;
             }
-            else if (axis == 1)
+            else if (axis == AxisY)
             {
-                VY += degrees;
+                SpinY += degrees;
             }
             else
             {
-                VZ += degrees;
+                SpinZ += degrees;
             }
         }
 
@@ -194,10 +194,10 @@ namespace LanreDor
             }
             // Frame-rate independent decay with a 0.1 s time constant: after 0.1 s about 63% of
             // the spin is gone.
-            float num = 1f - Mathf.Exp((0f - dt) / 0.1f);
-            VX = Decay(VX, num);
-            VY = Decay(VY, num);
-            VZ = Decay(VZ, num);
+            float share = 1f - Mathf.Exp(-dt / 0.1f);
+            SpinX = Decay(SpinX, share);
+            SpinY = Decay(SpinY, share);
+            SpinZ = Decay(SpinZ, share);
         }
 
         private static float Decay(float v, float k)
@@ -217,11 +217,11 @@ namespace LanreDor
         {
             // The ring meshes lie around the up axis, so the X and Z rings are first tilted onto
             // their own axes.
-            Quaternion fromToRotation = Quaternion.FromToRotation(Vector3.up, Vector3.right);
-            Quaternion fromToRotation2 = Quaternion.FromToRotation(Vector3.up, Vector3.forward);
-            qx = frame * Quaternion.AngleAxis(VX + IntroX, Vector3.right) * fromToRotation;
-            qy = frame * Quaternion.AngleAxis(VY + IntroY, Vector3.up);
-            qz = frame * Quaternion.AngleAxis(VZ + IntroZ, Vector3.forward) * fromToRotation2;
+            Quaternion tiltToX = Quaternion.FromToRotation(Vector3.up, Vector3.right);
+            Quaternion tiltToZ = Quaternion.FromToRotation(Vector3.up, Vector3.forward);
+            qx = frame * Quaternion.AngleAxis(SpinX + IntroX, Vector3.right) * tiltToX;
+            qy = frame * Quaternion.AngleAxis(SpinY + IntroY, Vector3.up);
+            qz = frame * Quaternion.AngleAxis(SpinZ + IntroZ, Vector3.forward) * tiltToZ;
         }
 
         /// <summary>
@@ -230,25 +230,25 @@ namespace LanreDor
         /// </summary>
         public static Quaternion GhostRotation(float x, float y, float z)
         {
-            Quaternion quaternion = Quaternion.Euler(x, y, z);
+            Quaternion gameRotation = Quaternion.Euler(x, y, z);
             Player localPlayer = Player.m_localPlayer;
             if (localPlayer == null)
             {
-                return quaternion;
+                return gameRotation;
             }
             GameObject ghost = Patches.GhostRef(localPlayer);
             if (ghost == null)
             {
-                return quaternion;
+                return gameRotation;
             }
-            Piece component = ghost.GetComponent<Piece>();
-            if (component == null || !component.m_canRotate)
+            Piece piece = ghost.GetComponent<Piece>();
+            if (piece == null || !piece.m_canRotate)
             {
-                return quaternion;
+                return gameRotation;
             }
             if (!Active || Patches.IsIgnored(ghost))
             {
-                return quaternion;
+                return gameRotation;
             }
             return Rot;
         }
