@@ -258,8 +258,8 @@ namespace LanreDor
         {
             // Out-of-range axes are clamped, so anything above 5 draws the depth move icon and
             // anything below 0 draws X.
-            axis = Mathf.Clamp(axis, 0, 5);
-            Color axisColor = axis == 0 ? X : axis == 1 ? Y : axis == 2 ? Z : Move;
+            axis = Mathf.Clamp(axis, 0, MoveDepth);
+            Color axisColor = axis == RotState.AxisX ? X : axis == RotState.AxisY ? Y : axis == RotState.AxisZ ? Z : Move;
             Shapes axisShapes = new Shapes(), arrows = new Shapes(), shade = new Shapes();
             Build(axis, axisShapes, arrows, shade);
             // The axis face is mostly white, with 18% of the axis colour.
@@ -332,7 +332,7 @@ namespace LanreDor
 
         private static void Build(int axis, Shapes axisShapes, Shapes arrows, Shapes shade)
         {
-            if (axis == 1)
+            if (axis == RotState.AxisY)
             {
                 // Up/down: a vertical line with a double arrow arc around it.
                 axisShapes.Line(new Vector2(64f, 10f), new Vector2(64f, 118f), AxisThickness);
@@ -342,7 +342,7 @@ namespace LanreDor
                     ArcThickness, HeadLength, HeadHalfWidth);
                 return;
             }
-            if (axis == 2)
+            if (axis == RotState.AxisZ)
             {
                 // Towards/away: a dot with a double arrow arcing above it.
                 Vector2 dot = new Vector2(64f, 53.7f);
@@ -351,7 +351,7 @@ namespace LanreDor
                 arrows.DoubleArrowArc(dot, 48f, 32f, 14f, 166f, ArcThickness, HeadLength, HeadHalfWidth);
                 return;
             }
-            if (axis == 3)
+            if (axis == MoveSideways)
             {
                 // Move sideways: a horizontal dashed double arrow.
                 arrows.DashedDoubleArrow(new Vector2(4f, 64f), new Vector2(124f, 64f),
@@ -359,7 +359,7 @@ namespace LanreDor
                     MoveHeadRound, 3, MoveDashLength, 4f);
                 return;
             }
-            if (axis == 4)
+            if (axis == MoveVertical)
             {
                 // Move up/down: the same dashed double arrow, vertical.
                 arrows.DashedDoubleArrow(new Vector2(64f, 4f), new Vector2(64f, 124f),
@@ -367,7 +367,7 @@ namespace LanreDor
                     MoveHeadRound, 3, MoveDashLength, 4f);
                 return;
             }
-            if (axis == 5)
+            if (axis == MoveDepth)
             {
                 // Move towards/away: a large near head at the bottom, a small
                 // far head at the top and shrinking dashes between them; the
