@@ -102,7 +102,7 @@ namespace LanreDor
             // Screen Space Overlay canvases must be given a null camera for the conversion; other
             // modes use the canvas's own camera.
             Camera uiCam = _canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : _canvas.worldCamera;
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, (Vector2)screen, uiCam, out Vector2 local))
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, screen, uiCam, out Vector2 local))
                 return;
             _rect.anchoredPosition = local;
 

@@ -100,12 +100,12 @@ namespace LanreDor
         // Blend between the ghost's centre and the aim point as the gizmo's pivot.
         private static float _pivotBlend;
 
-        private static UnityEngine.Vector3 PivotPosition(UnityEngine.GameObject ghost)
+        private static Vector3 PivotPosition(GameObject ghost)
         {
             // The pivot follows the offset-aware ghost centre, not the ghost's transform origin.
             var origin = OffsetState.CenterWorld(ghost);
             if (_pivotBlend <= 0.0001f) return origin;
-            return UnityEngine.Vector3.Lerp(origin, OffsetState.AimFor(ghost), _pivotBlend);
+            return Vector3.Lerp(origin, OffsetState.AimFor(ghost), _pivotBlend);
         }
 
         // Eases the pivot blend toward its target over about 70 ms.
@@ -354,14 +354,13 @@ namespace LanreDor
             _mats = new Material[3];
             _mesh = BuildArrowRing(Plugin.GizmoLineThickness.Value);
             _meshSignature = MeshSignature();
-            Mesh mesh = _mesh;
 
             for (int i = 0; i < 3; i++)
             {
                 var go = new GameObject("Ring" + "XYZ"[i]);
                 go.layer = 2;
                 go.transform.SetParent(_root.transform, false);
-                go.AddComponent<MeshFilter>().sharedMesh = mesh;
+                go.AddComponent<MeshFilter>().sharedMesh = _mesh;
                 var mr = go.AddComponent<MeshRenderer>();
                 mr.shadowCastingMode = ShadowCastingMode.Off;
                 mr.receiveShadows = false;
@@ -463,7 +462,7 @@ namespace LanreDor
 
             int shown = movingAxis >= 0
                 ? movingAxis
-                : Array.IndexOf(Plugin.PreviewAxisNames, Plugin.MoveLinePreviewAxis.Value) is var q && q > 0 ? q - 1 : 3;
+                : Array.IndexOf(Plugin.PreviewAxisNames, Plugin.MoveLinePreviewAxis.Value) is var preview && preview > 0 ? preview - 1 : 3;
             Quaternion rot = ghost.transform.rotation;
             Vector3 offset = new Vector3(Plugin.MoveLineOffsetX.Value, Plugin.MoveLineOffsetY.Value, Plugin.MoveLineOffsetZ.Value);
             // Undo the gizmo's scale so the lines don't inherit it.
