@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TalveLor.Tests
 {
-    /// <summary>Jobs 8, 9 and 10: the free camera, area repair, the floating message.</summary>
+    /// <summary>The free camera, area repair and the floating message.</summary>
     public class CameraRepairMessageTests
     {
         public CameraRepairMessageTests() => Game.Reset();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TalveLor.Tests
 {
-    /// <summary>Job 1: the load and the settings file.</summary>
+    /// <summary>The load and the settings file.</summary>
     public class LoadTests
     {
         public LoadTests() => Game.Reset();

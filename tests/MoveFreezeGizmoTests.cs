@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TalveLor.Tests
 {
-    /// <summary>Jobs 5, 6 and 7: moving with keys and wheel, freeze, the gizmo.</summary>
+    /// <summary>Moving with keys and wheel, freeze and the gizmo.</summary>
     public class MoveFreezeGizmoTests
     {
         public MoveFreezeGizmoTests() => Game.Reset();

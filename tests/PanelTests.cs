@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TalveLor.Tests
 {
-    /// <summary>Job 11: the key panels.</summary>
+    /// <summary>The key panels.</summary>
     public class PanelTests
     {
         public PanelTests() => Game.Reset();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TalveLor.Tests
 {
-    /// <summary>Jobs 2, 3 and 4: advanced building on and off, free rotation with the wheel, the rotation hotkeys.</summary>
+    /// <summary>Advanced building on and off, free rotation with the wheel and the rotation hotkeys.</summary>
     public class RotationTests
     {
         public RotationTests() => Game.Reset();
