@@ -59,13 +59,13 @@ namespace LanreDor
 
             name = name.Trim();
             Vector3 pos = player.transform.position;
-            float extra = Plugin.FreeCamStationRange.Value;
+            float range = Plugin.FreeCamStationRange.Value;
             foreach (CraftingStation station in AllStations())
             {
                 if (!IsPlaced(station) || station.m_name != name) continue;
                 // A station counts within the larger of the configured range and its own build
                 // range.
-                if (Vector3.Distance(station.transform.position, pos) <= Mathf.Max(extra, station.m_rangeBuild))
+                if (Vector3.Distance(station.transform.position, pos) <= Mathf.Max(range, station.m_rangeBuild))
                     return true;
             }
             return false;
